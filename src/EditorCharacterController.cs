@@ -3,7 +3,6 @@ using System.Linq;
 using System;
 using UnityEngine;
 using System.IO;
-using uLink;
 
 public class EditorCharacterController : MonoBehaviour {
     public Transform center_hilight, crosshair;
@@ -776,7 +775,7 @@ public class EditorCharacterController : MonoBehaviour {
         game_logic.messages.Add("Editor Mode");
         int block_count, gen_count, blocked_count, bullet_count;
         bastion.getStatistics(out block_count, out gen_count, out blocked_count, out bullet_count);
-        if (error != Bastion.PlaceErorCode.None && current_tool.kind == ToolKind.Block) {
+        if (error != Bastion.PlaceErorCode.Ok && current_tool.kind == ToolKind.Block) {
             game_logic.messages.Add(error.ToString(), MessageKind.Centred, MessageChannel.BlockPlaceError, 0f, null);
         }
         game_logic.messages.Add("Block count = " + block_count);

@@ -22,6 +22,9 @@ public enum GUI_State {
 	None,
 	Menu,
 	Description,
+	Settings,
+	EditorSaveScene,
+	EditorLoadScene,
 }
 
 public enum LogicType {

@@ -19,6 +19,11 @@ public class AI {
     public float fire_delay;
 }
 
+public enum MapName {
+    Toon,
+    Lanvavan,
+}
+
 public class Map {
     public string scene;
     public string description;

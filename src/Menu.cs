@@ -9,7 +9,7 @@ internal static class Menu {
     /// 
     /// The number of available rows is count.
     /// </summary>
-    public static void Begin(string caption, int count, int width, int shift = 0) {
+    public static void Begin(string caption, int count, int width = 150, int shift = 0) {
         int box_width =  width;
         int box_height = 65 + count * 25;
         int margin = 20;
