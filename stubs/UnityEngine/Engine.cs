@@ -81,7 +81,7 @@ namespace UnityEngine {
                 Debug.LogError("Level '" + name + "' couldn't be loaded because it has not been added to the build settings.");
                 return false;
             }
-            foreach (GameObject g in scene)
+            foreach (GameObject g in scene.ToList())
                 MarkDestroyed(g);
             scene.Clear();
             coroutines.Clear();

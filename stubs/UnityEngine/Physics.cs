@@ -96,8 +96,9 @@ namespace UnityEngine {
                 body.velocity += gravity * dt;
                 Vector3 move = body.velocity * dt, min, max;
                 Box(own, out min, out max);
+                // a box it already overlaps, as where it was made, does not hold it
                 BoxCollider other = colliders.FirstOrDefault(c => c.gameObject != own.gameObject && c.enabled && !c.destroyed
-                    && Overlap(min + move, max + move, Min(c), Max(c)));
+                    && Overlap(min + move, max + move, Min(c), Max(c)) && !Overlap(min, max, Min(c), Max(c)));
                 if (other == null) {
                     own.transform.position += move;
                     continue;
