@@ -40,16 +40,21 @@ public class Rules {
         }
 
         float best = scores.Count > 0 ? scores.Values.Max() : 0;
-        bool draw = scores.Values.Count(score => score == best) > 1;
+        // heights come from turned positions, so a tie is taken within MathDi's margin
+        bool draw = scores.Values.Count(score => Same(score, best)) > 1;
         foreach (var pair in scores) {
             if (!state_found) {
                 states[pair.Key] = WinState.None;
             } else if (draw) {
                 states[pair.Key] = WinState.Draw;
             } else {
-                states[pair.Key] = pair.Value == best ? WinState.Win : WinState.Lose;
+                states[pair.Key] = Same(pair.Value, best) ? WinState.Win : WinState.Lose;
             }
         }
+    }
+
+    static bool Same(float a, float b) {
+        return a == b || MathDi.Equals(a, b);
     }
 
     static float Score(Level level, Bastion bastion, out string comment) {

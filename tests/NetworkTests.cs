@@ -61,7 +61,9 @@ public class NetworkTests {
         using (var server = new Peer())
         using (var client = new Peer()) {
             server.Send("mouse Multiplayer", "click Create Server", "set 4 7433", "click Start Server");
-            client.Send("mouse Multiplayer", "click Join Game", "set 1 7433", "click Connect");
+            client.Send("mouse Multiplayer", "click Join Game", "set 1 7433");
+            Until(server, client, (s, c) => s.Contains("Waiting for players..."));
+            client.Send("click Connect");
             Until(server, client, (s, c) => s.Contains("[0] button \"Ok\"") && c.Contains("[0] button \"Ok\""));
             server.Send("click Ok");
             client.Send("click Ok");
