@@ -11,8 +11,9 @@ public static class Scenes {
         Engine.Register("MainMenu", MainMenu);
         Engine.Register("SingleplayerMenu", () => Menu<SingleplayerMenu>("SingleplayerMenu").clickSound = Clip("click"));
         Engine.Register("MultiplayerMenu", () => {
-            Menu<MultiplayerMenu>("MultiplayerMenu").clickSound = Clip("click");
-            GameObject.Find("MultiplayerMenu").AddComponent<uLinkNetworkView>();
+            MultiplayerMenu menu = Menu<MultiplayerMenu>("MultiplayerMenu");
+            menu.clickSound = Clip("click");
+            menu.gameObject.AddComponent<uLinkNetworkView>();
         });
         Engine.Register("toon", Map);
         Engine.Register("lanvavan", Map);

@@ -11,6 +11,7 @@ namespace UnityEngine {
     public static class Engine {
         public const float FRAME_TIME = 0.02f;
         const BindingFlags ALL = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        static readonly MethodInfo MEMBERWISE_CLONE = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
 
         class Coroutine {
             public MonoBehaviour owner;
@@ -237,7 +238,7 @@ namespace UnityEngine {
         internal static Object Clone(Object original, Vector3? position, Quaternion? rotation) {
             if ((object)original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             if (!(original is GameObject) && !(original is Component)) {
-                Object copy = (Object)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(original, null);
+                Object copy = (Object)MEMBERWISE_CLONE.Invoke(original, null);
                 copy.name = original.name + "(Clone)";
                 copy.destroyed = false;
                 return copy;
@@ -284,7 +285,7 @@ namespace UnityEngine {
                     if ((object)reference != null && map.ContainsKey(reference)) {
                         value = map[reference];
                     } else if (value != null && !(value is Object) && !(value is IEnumerable) && value.GetType().IsDefined(typeof(SerializableAttribute), false)) {
-                        value = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
+                        value = MEMBERWISE_CLONE.Invoke(value, null);
                     }
                     f.SetValue(to, value);
                 }

@@ -98,7 +98,7 @@ namespace UnityEngine {
                 Box(own, out min, out max);
                 // a box it already overlaps, as where it was made, does not hold it
                 BoxCollider other = colliders.FirstOrDefault(c => c.gameObject != own.gameObject && c.enabled && !c.destroyed
-                    && Overlap(min + move, max + move, Min(c), Max(c)) && !Overlap(min, max, Min(c), Max(c)));
+                    && Holds(c, min, max, move));
                 if (other == null) {
                     own.transform.position += move;
                     continue;
@@ -109,7 +109,8 @@ namespace UnityEngine {
                 Vector3 impact = (body.velocity - (other_body != null ? other_body.velocity : Vector3.zero)) * body.mass;
                 body.velocity = Vector3.zero;
                 if (touching.Contains(pair)) continue;
-                Vector3 o_min = Min(other), o_max = Max(other), c = (min + max) / 2;
+                Vector3 o_min, o_max, c = (min + max) / 2;
+                Box(other, out o_min, out o_max);
                 Vector3 point = new Vector3(Mathf.Clamp(c.x, o_min.x, o_max.x), Mathf.Clamp(c.y, o_min.y, o_max.y), Mathf.Clamp(c.z, o_min.z, o_max.z));
                 Engine.SendToObject(own.gameObject, "OnCollisionEnter", Contact(point, other, impact));
                 Engine.SendToObject(other.gameObject, "OnCollisionEnter", Contact(point, own, impact));
@@ -117,8 +118,12 @@ namespace UnityEngine {
             touching = now_touching;
         }
 
-        static Vector3 Min(BoxCollider c) { Vector3 min, max; Box(c, out min, out max); return min; }
-        static Vector3 Max(BoxCollider c) { Vector3 min, max; Box(c, out min, out max); return max; }
+        // True when the move would overlap the collider's box, unless the body overlaps it already.
+        static bool Holds(BoxCollider c, Vector3 min, Vector3 max, Vector3 move) {
+            Vector3 c_min, c_max;
+            Box(c, out c_min, out c_max);
+            return Overlap(min + move, max + move, c_min, c_max) && !Overlap(min, max, c_min, c_max);
+        }
 
         static Collision Contact(Vector3 point, Collider other, Vector3 impact) {
             return new Collision { contacts = new[] { new ContactPoint { point = point, otherCollider = other } }, impactForceSum = impact };
