@@ -146,6 +146,8 @@ public static class Scenes {
             cannon.fireSound = Clip("fire");
             g.AddComponent("CannonHuman");
             g.AddComponent("CannonAI");
+            // manned, the cannon turns about y with Mouse X and its barrel's camera tilts with Mouse Y
+            g.AddComponent<MouseLook>().enabled = false;
             // the barrel's up axis is the firing direction; at rest it points 45 degrees up and forward
             GameObject barrel = Child(g, "Barrel", e.cannon_center, Quaternion.Euler(45, 0, 0));
             Child(barrel, "ProjectileRespawn", Vector3.up, Quaternion.identity);

@@ -37,12 +37,6 @@ public class ActionCharacterController : MonoBehaviour
         {
            Debug.LogError("Cannot find Camera component");
         }
-
-        // Requires `bastion` to be set before Start; the list is built once, so cannons added
-        // later are not included.
-        cannons = GetCannonList();
-        // -1 means no cannon is selected, so the first NextCannon moves to index 0.
-        current_cannon_index = -1;
     }
 
     void ToggleFlyMode()
@@ -54,6 +48,11 @@ public class ActionCharacterController : MonoBehaviour
     public void Enable()
     {
         enabled = true;
+        // Requires `bastion` to be set; the list is built on each enabling, so cannons placed since
+        // the last battle are included. With no cannon in hand the index is -1, so the first
+        // NextCannon moves to index 0.
+        cannons = GetCannonList();
+        current_cannon_index = cannons.IndexOf(current_cannon);
     }
 
     public void Disable()

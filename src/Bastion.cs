@@ -112,15 +112,15 @@ public class Bastion {
 
 
     /// <summary>
-    /// Each block adds at most 1; unlike canPlaceCube this compares against the blocks' current
-    /// transform position and rotation.
+    /// Each block adds at most 1; like canPlaceCube this compares against the blocks' original
+    /// placement.
     /// </summary>
     public int getCommonSideCount(OrientedElement oelement) {
         Vector3 bpos = oelement.getBlockPlace();
         int side_count = 0;
         foreach (Block block in blocks.Values) {
             side_count += MathDi.hasCommonSide(bpos, oelement.element.size, oelement.rotation,
-                block.transform.position, block.original_element.element.size, block.transform.rotation) ? 1 : 0;
+                block.original_element.getBlockPlace(), block.original_element.element.size, block.original_element.rotation) ? 1 : 0;
         }
         return side_count;
     }
@@ -168,13 +168,13 @@ public class Bastion {
 
 
     /// <summary>
-    /// Deletes only the first block whose box crosses the element's raw position box. Passing null
-    /// as undo keeps an undo or redo replay from recording itself.
+    /// Deletes only the first block whose box crosses the element's box. Passing null as undo keeps
+    /// an undo or redo replay from recording itself.
     /// </summary>
     public void DeleteElement(OrientedElement oelement) {
         foreach (Block pair in blocks.Values) {
-            if (MathDi.isBoxesCrossing(oelement.position, oelement.element.size, oelement.rotation,
-                    pair.original_element.position, pair.original_element.element.size, pair.original_element.rotation)) {
+            if (MathDi.isBoxesCrossing(oelement.getBlockPlace(), oelement.element.size, oelement.rotation,
+                    pair.original_element.getBlockPlace(), pair.original_element.element.size, pair.original_element.rotation)) {
                 DeleteBlock(pair, null);
                 return;
             }
@@ -306,7 +306,7 @@ public class Bastion {
             }
         }
         foreach (int id in to_delete) {
-            blocks.Remove(id);
+            DeleteBlockRaw(blocks[id], null);
         }
     }
 

@@ -100,7 +100,7 @@ public class Cannon : uLink.MonoBehaviour
 		float Utheta = t / v;
 		float theta = Mathf.Acos ( Utheta);
 		float uY = Mathf.Sin ( theta ) * v ; 
-		float q = t / x;
+		float q = x / t;
 		
 		float Y1 = g * 0.5f * q * q + Mathf.Sin ( theta ) * v * q;
 		float Y2 = g * 0.5f * q * q + Mathf.Sin ( - theta ) * v * q;

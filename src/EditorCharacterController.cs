@@ -98,7 +98,8 @@ public class EditorCharacterController : MonoBehaviour {
             return true;
         }
         int total_price = getTotalPrice(elemetns, bastion.element_price);
-        return total_price <= bastion.player.money;
+        // -1: an element with no price cannot be bought
+        return total_price >= 0 && total_price <= bastion.player.money;
     }
 
     static void MakeVisible(Transform obj, bool visible) {
@@ -283,8 +284,9 @@ public class EditorCharacterController : MonoBehaviour {
         } else {
             foreach (Block cube in cubes) {
                 OrientedElement oe = cube.original_element.addOffset(offset);
-                bastion.CreateElement(oe);
-                undo.AddElement(oe);
+                if (bastion.CreateElement(oe) != null) {
+                    undo.AddElement(oe);
+                }
             }
         }
     }
@@ -351,7 +353,10 @@ public class EditorCharacterController : MonoBehaviour {
     }
 
     public void Disable() {
-        backup_tool = current_tool;
+        // the game disables the editor more than once; the tool is kept only while it is enabled
+        if (enabled) {
+            backup_tool = current_tool;
+        }
         SelectTool(new Tool(ToolKind.None));
         enabled = false;
     }

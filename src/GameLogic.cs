@@ -141,7 +141,7 @@ public class GameLogic : uLink.MonoBehaviour {
             if (winner == local_player ) {
                 Config.current_singleplayer_level++;
 
-                if (Config.current_singleplayer_level >= levels.Count) {
+                if (levels == null || Config.current_singleplayer_level >= levels.Count) {
                     current_level = null;
                     FinalScreen();
                     return;
@@ -345,6 +345,8 @@ public class GameLogic : uLink.MonoBehaviour {
         }
 
         bastions[local_player.name].Restart ();
+        // Restore turned physics on: the editor's blocks stand still
+        bastions[local_player.name].SetSimulation (false);
     }
 
     bool LoadInstantBastion (Level new_level) {

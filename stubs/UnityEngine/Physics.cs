@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: plain physics. Colliders are boxes, taken as the axis-aligned box
-// around their turned shape; bodies fall, move by their velocity and stop where they would overlap.
+// around their turned shape; bodies fall, move by their velocity and stop where they meet another box.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -86,7 +86,7 @@ namespace UnityEngine {
             return true;
         }
 
-        // One plain step: each free body falls and moves, or stops where it would overlap another box.
+        // One plain step: each free body falls and moves, or moves up to the first box it meets and stops.
         internal static void Step(float dt) {
             List<BoxCollider> colliders = Colliders().ToList();
             var now_touching = new HashSet<Tuple<Collider, Collider>>();
@@ -97,12 +97,21 @@ namespace UnityEngine {
                 Vector3 move = body.velocity * dt, min, max;
                 Box(own, out min, out max);
                 // a box it already overlaps, as where it was made, does not hold it
-                BoxCollider other = colliders.FirstOrDefault(c => c.gameObject != own.gameObject && c.enabled && !c.destroyed
-                    && Holds(c, min, max, move));
+                BoxCollider other = null;
+                float part = float.PositiveInfinity;
+                foreach (BoxCollider box in colliders) {
+                    if (box.gameObject == own.gameObject || !box.enabled || box.destroyed) continue;
+                    float meets = Meets(box, min, max, move);
+                    if (meets < part) {
+                        part = meets;
+                        other = box;
+                    }
+                }
                 if (other == null) {
                     own.transform.position += move;
                     continue;
                 }
+                own.transform.position += move * part;
                 var pair = Tuple.Create<Collider, Collider>(own, other);
                 now_touching.Add(pair);
                 Rigidbody other_body = BodyOf(other);
@@ -118,11 +127,20 @@ namespace UnityEngine {
             touching = now_touching;
         }
 
-        // True when the move would overlap the collider's box, unless the body overlaps it already.
-        static bool Holds(BoxCollider c, Vector3 min, Vector3 max, Vector3 move) {
+        // The part of the move (0 to 1) made before the body's box meets the collider's box; infinity
+        // when the move would not overlap that box, or the body overlaps it already.
+        static float Meets(BoxCollider c, Vector3 min, Vector3 max, Vector3 move) {
             Vector3 c_min, c_max;
             Box(c, out c_min, out c_max);
-            return Overlap(min + move, max + move, c_min, c_max) && !Overlap(min, max, c_min, c_max);
+            if (!Overlap(min + move, max + move, c_min, c_max) || Overlap(min, max, c_min, c_max)) return float.PositiveInfinity;
+            float part = 0;
+            for (int i = 0; i < 3; i++) {
+                // the gap on an axis where they are apart closes after this part of the move
+                float m = Axis(move, i);
+                if (m > 0) part = Math.Max(part, (Axis(c_min, i) - Axis(max, i)) / m);
+                if (m < 0) part = Math.Max(part, (Axis(c_max, i) - Axis(min, i)) / m);
+            }
+            return Math.Min(part, 1);
         }
 
         static Collision Contact(Vector3 point, Collider other, Vector3 impact) {
