@@ -85,12 +85,25 @@ public class JobTests {
     }
 
     [Fact]
-    public void HumanCannonFiresABall() {
+    public void HumanCannonTurnsFiresAndIsTakenAgainAfterARestart() {
         Play.Load("MainMenu");
         Play.Run("mouse Editor", "frames 3", "press Tool5", "press Fire1", "press ToggleEditorMode", "frames 3");
         Assert.Equal(GameState.Action, Play.Logic.game_state);
-        Play.Run("press NextCannon", "press Fire1");
+        Transform first = Play.Own.blocks.Values.Single().transform;
+        // Mouse X turns the manned cannon, not the character
+        Play.Run("press NextCannon", "axis Mouse X 1", "frames 1", "axis Mouse X 0");
+        Assert.Equal(15f, first.rotation.eulerAngles.y, 3);
+        Assert.Equal(0f, ((Component)Object.FindObjectOfType(typeof(EditorCharacterController))).transform.rotation.eulerAngles.y, 3);
+        Play.Run("press Fire1");
         Assert.Single(GameObject.FindGameObjectsWithTag("bullet"));
+        // Restart in the in-game menu: the editor keeps its tool and its blocks stand still
+        Play.Run("press escape", "press escape", "click Restart", "press Fire1", "frames 10");
+        Assert.Equal(2.5f, first.position.y, 3);
+        Transform second = Play.Own.blocks.Values.Last().transform;
+        Assert.NotSame(first, second);
+        // the cannon placed since is taken in the next battle
+        Play.Run("press ToggleEditorMode", "frames 3", "press NextCannon", "press NextCannon");
+        Assert.True(second.Find("Barrel/Camera").camera.enabled);
     }
 
     [Fact]
@@ -107,6 +120,19 @@ public class JobTests {
         Play.Run("click Close", "press escape", "click Restart", "frames 1");
         Assert.NotSame(before, Play.Logic);
         Assert.Equal("toon", Engine.scene_name);
+    }
+
+    [Fact]
+    public void MapPlayedStraightEndsOnTheFinalScreenAfterAWin() {
+        Play.Load("toon");
+        Play.Run("frames 3");
+        Play.Own.CreateElement(new OrientedElement(Play.Logic.elements[0], new Vector3(0, 0, -8), Quaternion.identity));
+        Play.Own.CreateElement(new OrientedElement(Play.Logic.elements[0], new Vector3(0, 1, -8), Quaternion.identity));
+        Play.Logic.current_level.action_time_limit = 1;
+        Play.Run("press ToggleEditorMode", "wait 3");
+        Assert.Same(Play.Logic.local_player, Play.Logic.winner);
+        Play.Run("wait 4");
+        Assert.Equal("FinalScreen", Engine.scene_name);
     }
 
     [Fact]

@@ -52,10 +52,16 @@ public class RuleTests {
         Assert.Equal(Bastion.PlaceErorCode.CrossingBlock, error);
         Assert.True(bastion.canPlaceCube(At(Element.Name._1x1, 1, 0, -8), out error));
         Assert.Equal(1, bastion.getCommonSideCount(At(Element.Name._1x1, 1, 0, -8)));
+        Assert.Equal(1, bastion.getCommonSideCount(At(Element.Name._1x1, 0, 0, -9)));
         Block instant = bastion.CreateElementForced(At(Element.Name._1x1, 3, 0, -8), true);
         Assert.Equal(1, bastion.used_elements.Get(Element.Name._1x1));
         Assert.Equal(15, bastion.player.money);
         bastion.DeleteBlockRaw(block, null);
+        Assert.Equal(20, bastion.player.money);
+        Assert.Equal(0, bastion.used_elements.Get(Element.Name._1x1));
+        // Clear refunds and uncounts as erasing does
+        bastion.CreateElement(At(Element.Name._1x1, 0, 0, -8));
+        bastion.Clear(null, false);
         Assert.Equal(20, bastion.player.money);
         Assert.Equal(0, bastion.used_elements.Get(Element.Name._1x1));
         bastion.DeleteBlockRaw(instant, null);
@@ -83,6 +89,30 @@ public class RuleTests {
         undo.NewCommand();
         undo.Redo();
         Assert.Single(bastion.blocks);
+        // undoing a 2x1 placed beside the 1x1 takes back the 2x1
+        OrientedElement wide = At(Element.Name._2x1, 1, 0, -8);
+        undo.NewCommand();
+        bastion.CreateElement(wide);
+        undo.AddElement(wide);
+        undo.Undo();
+        Assert.Equal(Element.Name._1x1, bastion.blocks.Values.Single().original_element.element.name);
+    }
+
+    [Fact]
+    public void EditorRecordsOnlyWhatItPlacesAndBuysNoUnpricedElement() {
+        Bastion bastion = Editor();
+        Play.Run("press Fire1");
+        var scene = new Scene();
+        scene.SetCubes(bastion.blocks, false);
+        scene.CreateXML(Path.Combine("levels", "raw.bst"));
+        // loaded onto the places it already holds, nothing is added, so Undo deletes nothing
+        Play.Run("press LoadScene", "click raw.bst", "click Add with offset", "click Load", "press Undo");
+        Assert.Single(bastion.blocks);
+        bastion.element_price = new ElementDict(new Dictionary<Element.Name, int> { { Element.Name._1x1, 5 } });
+        bastion.player.money = 100;
+        Play.Run("press Tool2", "press Fire1", "frames 1");
+        Assert.Single(bastion.blocks);
+        Assert.True(Play.Shows("OutOfMoney"));
     }
 
     [Fact]
@@ -178,7 +208,12 @@ public class RuleTests {
         Cannon cannon = bastion.CreateElement(At(Element.Name.Cannon_1x1, 0, 0, -8)).transform.GetComponent<Cannon>();
         Play.Run("frames 1");
         Assert.True(cannon.SetTarget(new Vector3(0, 0.5f, 10), true, false, null));
-        Assert.True(cannon.barrel.localRotation.eulerAngles.x < 90);
+        // the barrel fires along its up axis: up and forward
+        Vector3 direct = cannon.barrel.rotation * Vector3.up;
+        Assert.True(direct.y > 0 && direct.z > 0);
+        // the sheltered shot is the steeper lob
+        Assert.True(cannon.SetTarget(new Vector3(0, 0.5f, 10), true, true, null));
+        Assert.True((cannon.barrel.rotation * Vector3.up).y > direct.y);
         Assert.False(cannon.SetTarget(new Vector3(0, 0.5f, 1000), true, false, null));
     }
 
