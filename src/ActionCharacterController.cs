@@ -140,8 +140,8 @@ public class ActionCharacterController : MonoBehaviour
     }
 
     /// <summary>
-    /// Searches forward for a controllable cannon and wraps at most twice; if none is found it
-    /// returns to the character. An empty list makes the index 0 and then indexes an empty list.
+    /// Searches forward for a controllable cannon and wraps at most twice; if none is found, or the
+    /// list is empty, it returns to the character.
     /// </summary>
     void NextCannon()
     {
@@ -149,7 +149,7 @@ public class ActionCharacterController : MonoBehaviour
 
         current_cannon_index++;
 
-        while(Cycles < 2)
+        while(Cycles < 2 && cannons.Count > 0)
         {
             if (current_cannon_index == cannons.Count) 
             {
@@ -181,8 +181,9 @@ public class ActionCharacterController : MonoBehaviour
 
     void ActionMenu()
     {
-        // The count must equal the buttons drawn below, including the optional Restart and Quit.
-        int button_count = 4 + (game_logic.isSingle() ? 1 : 0) + (Config.Quit() ? 1 : 0);
+        // The count must equal the buttons drawn below, including the optional Main Menu, Restart
+        // and Quit.
+        int button_count = 3 + (Config.MainMenu() ? 1 : 0) + (game_logic.isSingle() ? 1 : 0) + (Config.Quit() ? 1 : 0);
 
        	Menu.Begin("In Game Menu", button_count);
 
@@ -252,9 +253,8 @@ public class ActionCharacterController : MonoBehaviour
 
             GUILayout.BeginHorizontal(style);
             GUILayout.Label(image, style);
-            // Row label uses the zero-based index, while the Tool keys select cannon i-1; key 1
-            // therefore picks row 0.
-            GUILayout.Label(String.Format ("{0}: {1}%", i, health.getHealthPercent() * 100));
+            // Rows are numbered from 1, as the Tool keys that select them.
+            GUILayout.Label(String.Format ("{0}: {1}%", i + 1, health.getHealthPercent() * 100));
             GUILayout.HorizontalSlider(reload, 0, 1, GUILayout.Width(50));
             GUILayout.Label(cannon.fire_mode.ToString());
             GUILayout.EndHorizontal();

@@ -30,7 +30,7 @@ public class Bastion {
             if (elements.ContainsKey(name)) {
                 elements[name]--;
             } else {
-                elements.Add(name, 1);
+                elements.Add(name, 0);
             }
         }
 
@@ -148,7 +148,10 @@ public class Bastion {
     /// </summary>
     public void DeleteBlockRaw(Block block, UndoManager undo) {
         blocks.Remove(block.id);
-        used_elements.Delete(block.original_element.element.name);
+        // Instant blocks were never counted in used_elements.
+        if (!block.instant) {
+            used_elements.Delete(block.original_element.element.name);
+        }
         if (undo != null) {
             undo.DeleteElement(block.original_element);
         }

@@ -58,5 +58,7 @@ public class ColorScript : uLink.MonoBehaviour {
 			m.Key.material = m.Value;
 		}
 		original_materials = null;
+		// no color is set now, so the next SetColor applies even the same color again
+		current_color = default(Color);
 	}
 }

@@ -148,7 +148,8 @@ public class EditorCharacterController : MonoBehaviour {
                 bastion.Restart();
                 current_tool.SetHilight();
 
-                bastion.SetSimulation(false);
+                simulation = false;
+                bastion.SetSimulation(simulation);
                 SetSelectMode(place_select_mode);
 
                 break;
@@ -156,7 +157,8 @@ public class EditorCharacterController : MonoBehaviour {
                 game_logic.current_tool = "bullet";
                 SetCrosshair(true);
 
-                bastion.SetSimulation(true);
+                simulation = true;
+                bastion.SetSimulation(simulation);
                 break;
             case ToolKind.Erase:
                 game_logic.current_tool = "erase";

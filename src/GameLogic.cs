@@ -309,6 +309,11 @@ public class GameLogic : uLink.MonoBehaviour {
 
         this.winner = null;
 
+        // a setup that failed in Awake keeps its failure on the screen
+        if (game_state == GameState.Failed) {
+            return;
+        }
+
         if (current_level == null && network_game_mode == NetworkGameMode.Single) {
             SetGameState(GameState.Editor);
         } else {

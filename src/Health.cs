@@ -73,7 +73,7 @@ public class Health : uLink.MonoBehaviour {
 		GetComponent<ColorScript>().SetColor(Style.getHealthColor(((float) current_health) / max_health));
 	}
 	private void CheckDeath() {
-		if (alive && game_logic.game_state == GameState.Action && current_health < 0) {
+		if (alive && game_logic.game_state == GameState.Action && current_health <= 0) {
 			Die();
 		}
 	}

@@ -109,6 +109,15 @@ public class MultiplayerMenu : uLink.MonoBehaviour
         Debug.LogError(error);
     }
 
+    /// <summary>
+    /// A field that holds no number, as when it is cleared to type a new one, keeps the old value.
+    /// </summary>
+    static int ParseField(string text, int old_value)
+    {
+        int value;
+        return Int32.TryParse(text, out value) ? value : old_value;
+    }
+
     private void OpenMenu(State new_state)
     {
         state = new_state;
@@ -227,9 +236,7 @@ public class MultiplayerMenu : uLink.MonoBehaviour
 
             GUILayout.BeginHorizontal();
             GUILayout.Label("Port");
-            // Int32.Parse throws on an empty or non-numeric field, so clearing the text box raises
-            // an exception during that GUI pass.
-            server_port = Int32.Parse(GUILayout.TextField("" + server_port));
+            server_port = ParseField(GUILayout.TextField("" + server_port), server_port);
             GUILayout.EndHorizontal();
 
             if (Button("Start Server"))
@@ -264,22 +271,22 @@ public class MultiplayerMenu : uLink.MonoBehaviour
 
         GUILayout.BeginHorizontal();
         GUILayout.Label("Platform width");
-        level.platform_size.x = Int32.Parse(GUILayout.TextField(level.platform_size.x.ToString()));
+        level.platform_size.x = ParseField(GUILayout.TextField(level.platform_size.x.ToString()), (int)level.platform_size.x);
         GUILayout.EndHorizontal();
 
         GUILayout.BeginHorizontal();
         GUILayout.Label("Platform depth");
-        level.platform_size.y = Int32.Parse(GUILayout.TextField(level.platform_size.y.ToString()));
+        level.platform_size.y = ParseField(GUILayout.TextField(level.platform_size.y.ToString()), (int)level.platform_size.y);
         GUILayout.EndHorizontal();
 
         GUILayout.BeginHorizontal();
         GUILayout.Label("Distance");
-        level.platform_distance = Int32.Parse(GUILayout.TextField(level.platform_distance.ToString()));
+        level.platform_distance = ParseField(GUILayout.TextField(level.platform_distance.ToString()), (int)level.platform_distance);
         GUILayout.EndHorizontal();
 
         GUILayout.BeginHorizontal();
         GUILayout.Label("Buildzone height");
-        level.buildzone_height = Int32.Parse(GUILayout.TextField(level.buildzone_height.ToString()));
+        level.buildzone_height = ParseField(GUILayout.TextField(level.buildzone_height.ToString()), (int)level.buildzone_height);
         GUILayout.EndHorizontal();
  
         if (Button("Check"))
@@ -307,7 +314,7 @@ public class MultiplayerMenu : uLink.MonoBehaviour
 
         GUILayout.BeginHorizontal();
         GUILayout.Label("Money");
-        level.initial_money = Int32.Parse(GUILayout.TextField(level.initial_money.ToString()));
+        level.initial_money = ParseField(GUILayout.TextField(level.initial_money.ToString()), level.initial_money);
         GUILayout.EndHorizontal();
 
         selected_element = GUILayout.SelectionGrid(selected_element, elements, 3);
@@ -329,12 +336,12 @@ public class MultiplayerMenu : uLink.MonoBehaviour
 
         GUILayout.BeginHorizontal();
         GUILayout.Label("Count");
-        level.element_limit.elements[element] = Int32.Parse(GUILayout.TextField("" + level.element_limit.elements[element]));
+        level.element_limit.elements[element] = ParseField(GUILayout.TextField("" + level.element_limit.elements[element]), level.element_limit.elements[element]);
         GUILayout.EndHorizontal();
 
         GUILayout.BeginHorizontal();
         GUILayout.Label("Price");
-        level.element_price.elements[element] = Int32.Parse(GUILayout.TextField("" + level.element_price.elements[element]));
+        level.element_price.elements[element] = ParseField(GUILayout.TextField("" + level.element_price.elements[element]), level.element_price.elements[element]);
         GUILayout.EndHorizontal();
 
         if (Button("Close") || Escape())
@@ -358,12 +365,12 @@ public class MultiplayerMenu : uLink.MonoBehaviour
 
         GUILayout.BeginHorizontal();
         GUILayout.Label("Editor time (seconds, -1 for unlimited)");
-        level.editor_time_limit = Int32.Parse(GUILayout.TextField(level.editor_time_limit.ToString()));
+        level.editor_time_limit = ParseField(GUILayout.TextField(level.editor_time_limit.ToString()), (int)level.editor_time_limit);
         GUILayout.EndHorizontal();
 
         GUILayout.BeginHorizontal();
         GUILayout.Label("Action time (seconds, -1 for unlimited)");
-        level.action_time_limit = Int32.Parse(GUILayout.TextField(level.action_time_limit.ToString()));
+        level.action_time_limit = ParseField(GUILayout.TextField(level.action_time_limit.ToString()), (int)level.action_time_limit);
         GUILayout.EndHorizontal();
 
         if (Button("Close") || Escape())
@@ -403,7 +410,7 @@ public class MultiplayerMenu : uLink.MonoBehaviour
 
             GUILayout.BeginHorizontal();
             GUILayout.Label("Server port");
-            server_port = Int32.Parse(GUILayout.TextField(server_port.ToString()));
+            server_port = ParseField(GUILayout.TextField(server_port.ToString()), server_port);
             GUILayout.EndHorizontal();
 
             if (Button("Connect"))
