@@ -68,7 +68,10 @@ public class JobTests {
         Play.Load("MainMenu");
         Play.Run("mouse Editor", "frames 3", "press Fire1");
         Assert.Single(Play.Own.blocks);
-        Play.Run("press Tool0", "press Fire1");
+        // the erase tool keeps the block it points at highlighted, frame after frame
+        Play.Run("press Tool0", "frames 2");
+        Assert.Equal(Style.COLOR_HIGHLIGHT, Play.Own.blocks.Values.Single().transform.renderer.material.color);
+        Play.Run("press Fire1");
         Assert.Empty(Play.Own.blocks);
         Play.Run("press Undo");
         Assert.Single(Play.Own.blocks);
@@ -129,7 +132,9 @@ public class JobTests {
         Play.Own.CreateElement(new OrientedElement(Play.Logic.elements[0], new Vector3(0, 0, -8), Quaternion.identity));
         Play.Own.CreateElement(new OrientedElement(Play.Logic.elements[0], new Vector3(0, 1, -8), Quaternion.identity));
         Play.Logic.current_level.action_time_limit = 1;
-        Play.Run("press ToggleEditorMode", "wait 3");
+        // with no cannon of one's own, NextCannon keeps the character
+        Assert.DoesNotContain("Exception", Play.Run("press ToggleEditorMode", "press NextCannon"));
+        Play.Run("wait 3");
         Assert.Same(Play.Logic.local_player, Play.Logic.winner);
         Play.Run("wait 4");
         Assert.Equal("FinalScreen", Engine.scene_name);
@@ -139,7 +144,11 @@ public class JobTests {
     public void MultiplayerSetupChangesTheLevelTheServerSends() {
         Play.Load("MultiplayerMenu");
         Play.Run("click Create Server", "click lanvavan", "click Setup Rules", "click DestroyAllCannons", "click Close");
-        Play.Run("click Setup Platform", "set 1 13", "click Close", "set " + Play.Control("field") + " 7321", "click Start Server");
+        Play.Run("click Setup Platform", "set 1 13", "click Close");
+        // a field cleared to type a new number keeps the old one meanwhile
+        int port = Play.Control("field");
+        Assert.DoesNotContain("Exception", Play.Run("set " + port));
+        Play.Run("set " + port + " 7321", "click Start Server");
         try {
             Level level = Config.multiplayer_level;
             Assert.Equal(Rules.WinCondition.DestroyAllCannons, level.win_condition);

@@ -66,6 +66,8 @@ public class RuleTests {
         Assert.Equal(0, bastion.used_elements.Get(Element.Name._1x1));
         bastion.DeleteBlockRaw(instant, null);
         Assert.Equal(20, bastion.player.money);
+        // an instant block was never counted, so deleting it leaves the count alone
+        Assert.Equal(0, bastion.used_elements.Get(Element.Name._1x1));
         Assert.Empty(bastion.blocks);
     }
 
