@@ -75,11 +75,11 @@ public class BlockScript : uLink.MonoBehaviour {
 		if (collider != null) {
 			collider.enabled = true;
 		}
-		Health b = (Health) GetComponent<Health>();
+		Health b = GetComponent<Health>();
 		if (b != null) {
 			b.Restore();
 		}
-		ColorScript c = (ColorScript) GetComponent<ColorScript>();
+		ColorScript c = GetComponent<ColorScript>();
 		if (c != null) {
 			c.RestoreColor();
 		}

@@ -99,7 +99,6 @@ public class Cannon : uLink.MonoBehaviour
 		float t = Mathf.Sqrt ( sol );
 		float Utheta = t / v;
 		float theta = Mathf.Acos ( Utheta);
-		float uY = Mathf.Sin ( theta ) * v ; 
 		float q = x / t;
 		
 		float Y1 = g * 0.5f * q * q + Mathf.Sin ( theta ) * v * q;

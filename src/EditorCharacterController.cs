@@ -9,7 +9,7 @@ public class EditorCharacterController : MonoBehaviour {
     public AudioClip placeErrorSound, eraseSound;
 
     private enum PlaceSelectMode { Radius3D, Radius2D, Stick, Raw };
-    private static string[] PlaceSelectModeArray = Enumerable.Cast<object>((Array)Enum.GetValues(typeof(PlaceSelectMode)))
+    private static string[] PlaceSelectModeArray = Enumerable.Cast<object>(Enum.GetValues(typeof(PlaceSelectMode)))
         .Select(type => type.ToString()).ToArray();
 
     GameLogic game_logic;
@@ -258,9 +258,8 @@ public class EditorCharacterController : MonoBehaviour {
     }
 
     Vector3 getPlace(PlaceSelectMode mode) {
-        Vector3 result, center;
-        result = getPlaceCenter(mode, out center);
-        return result;
+        Vector3 center;
+        return getPlaceCenter(mode, out center);
     }
 
 
@@ -364,10 +363,9 @@ public class EditorCharacterController : MonoBehaviour {
     }
 
     public void SetEnabledAll(bool enabled) {
-        ((MouseLook)GetComponent<MouseLook>()).enabled = enabled;
-        ((CharacterMotor)GetComponent<CharacterMotor>()).enabled = enabled;
-        ((CharacterMotor)GetComponent<CharacterMotor>()).enabled = enabled;
-        ((MouseLook)GameObject.Find("Camera").GetComponent<MouseLook>()).enabled = enabled;
+        GetComponent<MouseLook>().enabled = enabled;
+        GetComponent<CharacterMotor>().enabled = enabled;
+        GameObject.Find("Camera").GetComponent<MouseLook>().enabled = enabled;
     }
 
     public void Enable() {
@@ -530,7 +528,7 @@ public class EditorCharacterController : MonoBehaviour {
             Screen.height / 2 - menu_height / 2 + 50,
             menu_width - 100, menu_height - 40 - 40 - 100),
             load_file_selected, load_file_string,
-            (int)Mathf.Ceil(Mathf.Sqrt((float)load_file_string.Length)));
+            (int)Mathf.Ceil(Mathf.Sqrt(load_file_string.Length)));
 
         load_file_add_to_scene = GUI.Toolbar(new Rect(
             Screen.width / 2 - 350,

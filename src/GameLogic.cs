@@ -213,7 +213,7 @@ public class GameLogic : uLink.MonoBehaviour {
         players.Add (p1.name, p1);
         players.Add (p2.name, p2);
 
-        ((uLink.NetworkViewBase)networkView).SetManualViewID(1);
+        networkView.SetManualViewID(1);
 
         aftermatch_delay = -1;
     }

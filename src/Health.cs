@@ -56,7 +56,7 @@ public class Health : uLink.MonoBehaviour {
 	}
 	
 	public float getHealthPercent() {
-		return (float) getHealth() / max_health;
+		return getHealth() / max_health;
 	}
 	
 	void OnCollisionEnter(Collision collision) {

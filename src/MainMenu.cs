@@ -2,8 +2,6 @@ using UnityEngine;
 
 public class MainMenu : MonoBehaviour {
 	
-	private Color original_color;
-	
 	void Start() {
 		DownloadManager.Clear();
 	}
