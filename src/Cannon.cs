@@ -148,7 +148,7 @@ public class Cannon : uLink.MonoBehaviour
 			transform.rotation = Quaternion.Euler(0, bodyEulers.y + body_ai_additive, 0);
 			// Fire launches along the barrel's local up axis, so the barrel is tilted by 90
 			// degrees minus the elevation converted to degrees.
-			barrel.localRotation = Quaternion.Euler(90 - theta * 57.29578f + barrel_ai_additive, 0, 0);
+			barrel.localRotation = Quaternion.Euler(90 - theta * Mathf.Rad2Deg + barrel_ai_additive, 0, 0);
 		}
 
 		return true;

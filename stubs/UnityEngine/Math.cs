@@ -132,6 +132,7 @@ namespace UnityEngine {
     }
 
     public static class Mathf {
+        public const float Rad2Deg = 57.29578f;
         public static float Abs(float f) { return Math.Abs(f); }
         public static float Acos(float f) { return (float)Math.Acos(f); }
         public static float Ceil(float f) { return (float)Math.Ceiling(f); }
