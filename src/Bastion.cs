@@ -175,10 +175,10 @@ public class Bastion {
     /// an undo or redo replay from recording itself.
     /// </summary>
     public void DeleteElement(OrientedElement oelement) {
-        foreach (Block pair in blocks.Values) {
+        foreach (Block block in blocks.Values) {
             if (MathDi.isBoxesCrossing(oelement.getBlockPlace(), oelement.element.size, oelement.rotation,
-                    pair.original_element.getBlockPlace(), pair.original_element.element.size, pair.original_element.rotation)) {
-                DeleteBlock(pair, null);
+                    block.original_element.getBlockPlace(), block.original_element.element.size, block.original_element.rotation)) {
+                DeleteBlock(block, null);
                 return;
             }
         }
@@ -194,22 +194,22 @@ public class Bastion {
         joint_count = 0;
         treasure_count = 0;
         cannon_count = 0;
-        foreach (Block pair in blocks.Values) {
-            if (pair.Alive()) {
+        foreach (Block block in blocks.Values) {
+            if (block.Alive()) {
                 block_count++;
-                foreach (Joint joint in pair.transform.GetComponents<Joint>()) {
+                foreach (Joint joint in block.transform.GetComponents<Joint>()) {
                     if (joint.connectedBody != null) {
                         joint_count++;
                     }
                 }
-                switch (pair.original_element.element.type) {
+                switch (block.original_element.element.type) {
                     case Element.Type.Treasure:
                         treasure_count++;
                         break;
                     case Element.Type.Cannon:
                         // A block can be alive while its cannon is not, and then it adds no
                         // cannon.
-                        if (pair.transform.GetComponent<Cannon>().Alive()) cannon_count++;
+                        if (block.transform.GetComponent<Cannon>().Alive()) cannon_count++;
                         break;
                 }
             }
@@ -299,13 +299,13 @@ public class Bastion {
     /// </summary>
     public void Clear(UndoManager undo, bool forced) {
         List<int> to_delete = new List<int>();
-        foreach (Block pair in blocks.Values) {
-            if (forced || !pair.instant) {
+        foreach (Block block in blocks.Values) {
+            if (forced || !block.instant) {
                 if (undo != null) {
-                    undo.DeleteElement(pair.original_element);
+                    undo.DeleteElement(block.original_element);
                 }
-                game_logic.DestroyNetwork(pair.transform.gameObject);
-                to_delete.Add(pair.id);
+                game_logic.DestroyNetwork(block.transform.gameObject);
+                to_delete.Add(block.id);
             }
         }
         foreach (int id in to_delete) {
@@ -314,12 +314,12 @@ public class Bastion {
     }
 
     public void Restart() {
-        foreach (Block pair in blocks.Values) {
-            pair.transform.position = pair.original_element.getBlockPlacePhysic();
-            pair.transform.rotation = pair.original_element.GetRealRotation();
-            if (!pair.transform.rigidbody.isKinematic) {
-                pair.transform.rigidbody.velocity = Vector3.zero;
-                pair.transform.rigidbody.angularVelocity = Vector3.zero;
+        foreach (Block block in blocks.Values) {
+            block.transform.position = block.original_element.getBlockPlacePhysic();
+            block.transform.rotation = block.original_element.GetRealRotation();
+            if (!block.transform.rigidbody.isKinematic) {
+                block.transform.rigidbody.velocity = Vector3.zero;
+                block.transform.rigidbody.angularVelocity = Vector3.zero;
             }
         }
     }

@@ -778,8 +778,8 @@ public class EditorCharacterController : MonoBehaviour {
     void UpdateHUD() {
         game_logic.messages.Add("Press F1 to start action");
         game_logic.messages.Add("Editor Mode");
-        int block_count, gen_count, blocked_count, bullet_count;
-        bastion.getStatistics(out block_count, out gen_count, out blocked_count, out bullet_count);
+        int block_count, joint_count, treasure_count, cannon_count;
+        bastion.getStatistics(out block_count, out joint_count, out treasure_count, out cannon_count);
         if (error != Bastion.PlaceErorCode.Ok && current_tool.kind == ToolKind.Block) {
             game_logic.messages.Add(error.ToString(), MessageKind.Centred, MessageChannel.BlockPlaceError, 0f, null);
         }

@@ -63,9 +63,9 @@ public class Campaign {
         XmlReaderSettings settings = new XmlReaderSettings();
         settings.ProhibitDtd = true;
         settings.XmlResolver = null;
-        Campaign level = (Campaign) serializer.Deserialize(XmlReader.Create(reader, settings));
-        level.Fix();
-        return level;
+        Campaign campaign = (Campaign) serializer.Deserialize(XmlReader.Create(reader, settings));
+        campaign.Fix();
+        return campaign;
     }
     
     private void Fix() {
